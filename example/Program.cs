@@ -16,6 +16,10 @@ namespace Example
             string error;
             int login = server.ProgramLogin(new object[] { args[2], args[3] }, out dataOut, out error);
             Console.WriteLine("ProgramLogin: " + login + " " + error);
+            if (login != 0)
+            {
+                return;
+            }
 
             object ownerData = null;
             int errorCount;

@@ -81,14 +81,15 @@ namespace KNmEpkapBD.Tests
         }
 
         [Fact]
-        public void ProviderWritesAndReadsBack()
+        public void ProviderWritesStoreTheDeltaAndRunTheCommand()
         {
             Login();
+            object param = null;
             object ownerData = null;
             int errorCount;
 
             object applied = server.AS_ApplyUpdates(provider, new byte[] { 1, 2, 3 }, 0, out errorCount, ref ownerData);
-            server.AS_Execute(provider, "CERRAR", ref ownerData, ref ownerData);
+            server.AS_Execute(provider, "CERRAR", ref param, ref ownerData);
 
             Assert.Equal(DBNull.Value, applied);
             Assert.Equal(0, errorCount);
@@ -195,11 +196,11 @@ namespace KNmEpkapBD.Tests
             Connect();
             object dataOut;
 
-            COMException provider = Assert.Throws<COMException>(() => server.AS_GetProviderNames());
-            COMException generic = Assert.Throws<COMException>(() => server.Generic(new object[] { "x" }, out dataOut));
+            COMException providerFault = Assert.Throws<COMException>(() => server.AS_GetProviderNames());
+            COMException genericFault = Assert.Throws<COMException>(() => server.Generic(new object[] { "x" }, out dataOut));
 
-            Assert.Equal("The session has not logged in: call ProgramLogin first", provider.Message);
-            Assert.Equal("The session has not logged in: call ProgramLogin first", generic.Message);
+            Assert.Equal("The session has not logged in: call ProgramLogin first", providerFault.Message);
+            Assert.Equal("The session has not logged in: call ProgramLogin first", genericFault.Message);
         }
 
         [Fact]

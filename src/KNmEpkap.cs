@@ -65,13 +65,17 @@ namespace KNmEpkapBD
 
         /// <summary>
         /// These values are kept so that InicializaServer can rebuild the channel after a fault.
-        /// Each call replaces the channel without closing the previous one.
+        /// Each call aborts the previous channel before replacing it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmEpkapWCF>(valueA,valueB).Channel;
         }
         #endregion

@@ -53,7 +53,7 @@ namespace KNmEpkapBD
             // The login is replayed with the input saved by the last ProgramLogin call. If
             // ProgramLogin has never succeeded on this instance, g_data_in is null and the replay
             // cannot restore the session. A return value of 1 is treated as a failed login, and
-            // the server's error text becomes the COM error.
+            // the server's or the connection's error text becomes the COM error.
             if (ProgramLogin(g_data_in, out  g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -360,13 +360,13 @@ namespace KNmEpkapBD
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException exp)
             {
                 p_data_out = 0;
                 p_txtError = exp.Message;
-                return 0;
+                return 1;
             }
             catch (Exception exp)
             {

@@ -7,7 +7,7 @@ namespace KNmEpkapBD
     [Guid("97FD5B62-74F5-4DE9-8E15-B5B76AFC1A2E"), ComVisibleAttribute(true)]
     public interface IAppServerClient
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -29,8 +29,8 @@ namespace KNmEpkapBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private String g_valueA;
-        private String g_valueB;
+        private String g_host;
+        private String g_port;
 
         /// <summary>
         /// This user-facing text is sent in place of the real exception message when a timeout is
@@ -49,7 +49,7 @@ namespace KNmEpkapBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // The login is replayed with the input saved by the last ProgramLogin call. If
             // ProgramLogin has never succeeded on this instance, g_data_in is null and the replay
             // cannot restore the session. A return value of 1 is treated as a failed login, and
@@ -67,16 +67,16 @@ namespace KNmEpkapBD
         /// These values are kept so that InicializaServer can rebuild the channel after a fault.
         /// Each call aborts the previous channel before replacing it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmEpkapWCF>(valueA,valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmEpkapWCF>(host,port).Channel;
         }
         #endregion
 

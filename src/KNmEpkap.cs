@@ -500,8 +500,7 @@ namespace KNmEpkapBD
             try
             {
                 object[] DataIN = (object[])pDataIN;
-                int ret = com.GenerarRMT(DataIN);
-                return ret;
+                return com.GenerarRMT(DataIN);
             }
             catch (System.ServiceModel.FaultException exp)
             {

@@ -33,8 +33,8 @@ namespace KNmEpkapBD
         private String g_port;
 
         /// <summary>
-        /// This user-facing text is sent in place of the real exception message when a timeout is
-        /// not retried. It tells the user to log in again.
+        /// This user-facing text is sent in place of the real exception message when a lost
+        /// connection or a timeout is not retried. It tells the user to log in again.
         /// </summary>
         private String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
@@ -51,7 +51,7 @@ namespace KNmEpkapBD
         {
             Set_Appserver(g_host, g_port);
             // The login is replayed with the input saved by the last ProgramLogin call. If
-            // ProgramLogin has never succeeded on this instance, g_data_in is null and the replay
+            // ProgramLogin has never been called on this instance, g_data_in is null and the replay
             // cannot restore the session. A return value of 1 is treated as a failed login, and
             // the server's or the connection's error text becomes the COM error.
             if (ProgramLogin(g_data_in, out  g_data_out, out g_Txterror) == 1)
